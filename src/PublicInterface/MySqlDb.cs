@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using MySql.Data.MySqlClient;
+using System.Data;
+using HX_Base;
+
+namespace PublicInterface
+{
+    public class MySqlDb
+    {
+        MySqlConnection conn;
+        static int cmdRunnings = 0;
+        MySqlConnectionStringBuilder connStrBuilder = null;
+
+        public int CommandRunnings
+        {
+            get
+            {
+                return cmdRunnings;
+            }
+        }
+
+        private string LogPath = null;
+        public void Connect(string svr, uint port, string database, string user, string pwd)
+        {
+            LoadConfigFile();
+            connStrBuilder = new MySqlConnectionStringBuilder();
+            connStrBuilder.Server = svr;
+            connStrBuilder.Port = port;
+            connStrBuilder.Database = database;
+            connStrBuilder.UserID = user;
+            connStrBuilder.Password = pwd;
+
+            try
+            {
+                this.Disconnect();
+                conn = new MySqlConnection(connStrBuilder.ToString());
+                conn.Open();
+            }
+            catch (Exception e)
+            {
+                dbLog.Write(LogLevel.ERROR, e.Message, e.StackTrace);
+            }
+        }
+
+        public void Disconnect()
+        {
+            if (conn != null)
+            {
+                conn.Close();
+                connStrBuilder = null;
+            }
+        }
+
+        public int Execute(string text)
+        {
+            dbLog.WriteLine(LogLevel.INFO, text);
+            MySqlCommand cmd = new MySqlCommand(text, conn);
+            int rows = -1;
+
+            for (int j = 0; j < 4; j++)
+            {
+                try
+                {
+                    cmdRunnings++;
+                    rows = cmd.ExecuteNonQuery();
+                    break;
+                }
+                catch (InvalidOperationException e)
+                {
+                    dbLog.Write(LogLevel.ERROR, text + "执行异常：" + e.Message, e.StackTrace);
+                    if (connStrBuilder != null)
+                    {
+                        dbLog.WriteLine(LogLevel.ERROR, "重新连接数据服务器");
+                        conn = new MySqlConnection(connStrBuilder.ToString());
+                        conn.Open();
+                    }
+                }
+                catch (Exception e)
+                {
+                    dbLog.Write(LogLevel.ERROR, text + "执行异常：" + e.Message, e.StackTrace);
+                }
+                finally
+                {
+                    cmdRunnings--;
+                }
+            }
+
+            return rows;
+        }
+
+        public DataTable Query(string text)
+        {
+            dbLog.WriteLine(LogLevel.INFO, text);
+            DataTable dataTable = new DataTable();
+
+            for (int j = 0; j < 4; j++)
+            {
+                try
+                {
+                    cmdRunnings++;
+                    MySqlDataAdapter adapter = new MySqlDataAdapter(text, conn);
+                    adapter.Fill(dataTable);
+                    break;
+                }
+                catch (InvalidOperationException e)
+                {
+                    dbLog.Write(LogLevel.ERROR, text + "查询异常：" + e.Message, e.StackTrace);
+                    if (connStrBuilder != null)
+                    {
+                        dbLog.WriteLine(LogLevel.ERROR, "重新连接数据服务器");
+                        conn = new MySqlConnection(connStrBuilder.ToString());
+                        conn.Open();
+                    }
+                }
+                catch (Exception e)
+                {
+                    dbLog.Write(LogLevel.ERROR, text + "查询异常：" + e.Message, e.StackTrace);
+                }
+                finally
+                {
+                    cmdRunnings--;
+                }
+            }
+
+            return dataTable;
+        }
+
+        protected void LoadConfigFile()
+        {
+            string workpath = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName
+                .Remove(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName.Length - System.Diagnostics.Process
+                .GetCurrentProcess()
+                .MainModule.ModuleName.Length);
+
+            string cfgPath = workpath + "MySqlConfig.ini";
+            
+            LogPath = workpath + @"Logs\SqlLog\MySqlDb.txt";
+            PrivateProfile.GetString("Db部分", "日志路径", LogPath, out LogPath, cfgPath);
+            LogPath += @"Logs\";
+            System.IO.Directory.CreateDirectory(LogPath);
+            LogPath += @"MySqlDb.txt";
+            LogLevel logLevel = (LogLevel)PrivateProfile.GetInt("Db部分", "日志等级", (int)LogLevel.INFO, cfgPath);
+
+            PrivateProfile.GetString("Db部分", "日志路径", LogPath, out LogPath, cfgPath);
+            logLevel = (LogLevel)PrivateProfile.GetInt("Db部分", "日志等级", (int)LogLevel.INFO, cfgPath);
+
+            dbLog = new Hx_Log(LogPath, false, logLevel);
+        }
+
+        private Hx_Log dbLog;
+    }
+}
