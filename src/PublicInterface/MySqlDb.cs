@@ -40,7 +40,7 @@ namespace PublicInterface
             }
             catch (Exception e)
             {
-                dbLog.Write(LogLevel.ERROR, e.Message, e.StackTrace);
+                dbLog.Write(LogLevel.LOG_ERROR, e.Message, e.StackTrace);
             }
         }
 
@@ -55,7 +55,7 @@ namespace PublicInterface
 
         public int Execute(string text)
         {
-            dbLog.WriteLine(LogLevel.INFO, text);
+            dbLog.WriteLine(LogLevel.LOG_INFORMATION, text);
             MySqlCommand cmd = new MySqlCommand(text, conn);
             int rows = -1;
 
@@ -69,17 +69,17 @@ namespace PublicInterface
                 }
                 catch (InvalidOperationException e)
                 {
-                    dbLog.Write(LogLevel.ERROR, text + "执行异常：" + e.Message, e.StackTrace);
+                    dbLog.Write(LogLevel.LOG_ERROR, text + "执行异常：" + e.Message, e.StackTrace);
                     if (connStrBuilder != null)
                     {
-                        dbLog.WriteLine(LogLevel.ERROR, "重新连接数据服务器");
+                        dbLog.WriteLine(LogLevel.LOG_ERROR, "重新连接数据服务器");
                         conn = new MySqlConnection(connStrBuilder.ToString());
                         conn.Open();
                     }
                 }
                 catch (Exception e)
                 {
-                    dbLog.Write(LogLevel.ERROR, text + "执行异常：" + e.Message, e.StackTrace);
+                    dbLog.Write(LogLevel.LOG_ERROR, text + "执行异常：" + e.Message, e.StackTrace);
                 }
                 finally
                 {
@@ -92,7 +92,7 @@ namespace PublicInterface
 
         public DataTable Query(string text)
         {
-            dbLog.WriteLine(LogLevel.INFO, text);
+            dbLog.WriteLine(LogLevel.LOG_INFORMATION, text);
             DataTable dataTable = new DataTable();
 
             for (int j = 0; j < 4; j++)
@@ -106,17 +106,17 @@ namespace PublicInterface
                 }
                 catch (InvalidOperationException e)
                 {
-                    dbLog.Write(LogLevel.ERROR, text + "查询异常：" + e.Message, e.StackTrace);
+                    dbLog.Write(LogLevel.LOG_ERROR, text + "查询异常：" + e.Message, e.StackTrace);
                     if (connStrBuilder != null)
                     {
-                        dbLog.WriteLine(LogLevel.ERROR, "重新连接数据服务器");
+                        dbLog.WriteLine(LogLevel.LOG_ERROR, "重新连接数据服务器");
                         conn = new MySqlConnection(connStrBuilder.ToString());
                         conn.Open();
                     }
                 }
                 catch (Exception e)
                 {
-                    dbLog.Write(LogLevel.ERROR, text + "查询异常：" + e.Message, e.StackTrace);
+                    dbLog.Write(LogLevel.LOG_ERROR, text + "查询异常：" + e.Message, e.StackTrace);
                 }
                 finally
                 {
@@ -129,10 +129,7 @@ namespace PublicInterface
 
         protected void LoadConfigFile()
         {
-            string workpath = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName
-                .Remove(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName.Length - System.Diagnostics.Process
-                .GetCurrentProcess()
-                .MainModule.ModuleName.Length);
+            string workpath = AppDomain.CurrentDomain.BaseDirectory;
 
             string cfgPath = workpath + "MySqlConfig.ini";
             
@@ -141,10 +138,10 @@ namespace PublicInterface
             LogPath += @"Logs\";
             System.IO.Directory.CreateDirectory(LogPath);
             LogPath += @"MySqlDb.txt";
-            LogLevel logLevel = (LogLevel)PrivateProfile.GetInt("Db部分", "日志等级", (int)LogLevel.INFO, cfgPath);
+            LogLevel logLevel = (LogLevel)PrivateProfile.GetInt("Db部分", "日志等级", (int)LogLevel.LOG_INFORMATION, cfgPath);
 
             PrivateProfile.GetString("Db部分", "日志路径", LogPath, out LogPath, cfgPath);
-            logLevel = (LogLevel)PrivateProfile.GetInt("Db部分", "日志等级", (int)LogLevel.INFO, cfgPath);
+            logLevel = (LogLevel)PrivateProfile.GetInt("Db部分", "日志等级", (int)LogLevel.LOG_INFORMATION, cfgPath);
 
             dbLog = new Hx_Log(LogPath, false, logLevel);
         }

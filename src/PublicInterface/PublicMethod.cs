@@ -202,7 +202,7 @@ namespace PublicInterface
             {
                 src[i] = (byte) (src[i] ^ TransKey[i]);
             }
-            plain = HX_Base.EncAlg.Decrypt_Des(dstArray, src);
+            plain = EncAlg.Decrypt_Des(dstArray, src);
             pack.Command = plain[0];
             pack.Argument = new byte[plain.Length - 0x89];
             Array.Copy(plain, 1, pack.Argument, 0, plain.Length - 0x89);
@@ -448,7 +448,7 @@ namespace PublicInterface
         {
             byte[] cipherPackage = null;
             byte[] buffer = new byte[8];
-            HX_Base.EncAlg.GenRand(buffer);
+            EncAlg.GenRand(buffer);
             byte[] buffer2 = new byte[8];
             for (int i = 0; i < 8; i++)
             {
@@ -484,7 +484,7 @@ namespace PublicInterface
             {
                 src[dstIndex++] = 0;
             }
-            byte[] dst = HX_Base.EncAlg.Encrypt_Des(src, ref buffer2);
+            byte[] dst = EncAlg.Encrypt_Des(src, ref buffer2);
             EncodeCipherPack(buffer, dst, out cipherPackage);
             return cipherPackage;
         }
@@ -514,7 +514,7 @@ namespace PublicInterface
             struct2.Cipher = new byte[struct2.CipherLength];
             Array.Copy(buffer, index, struct2.Cipher, 0, struct2.CipherLength);
             index += struct2.CipherLength;
-            byte[] sourceArray = HX_Base.EncAlg.Decrypt_Des(struct2.Cipher, struct2.Key);
+            byte[] sourceArray = EncAlg.Decrypt_Des(struct2.Cipher, struct2.Key);
             if (sourceArray == null)
             {
                 throw new Exception("解密失败,可能授权文件已损坏！");
@@ -538,7 +538,7 @@ namespace PublicInterface
             struct2.HeadRandom = new byte[struct2.HeadRandomCount * 4];
             random.NextBytes(struct2.HeadRandom);
             struct2.Key = null;
-            struct2.Cipher = HX_Base.EncAlg.Encrypt_Des(data, ref struct2.Key);
+            struct2.Cipher = EncAlg.Encrypt_Des(data, ref struct2.Key);
             struct2.CipherLength = struct2.Cipher.Length;
             struct2.EndRandom = new byte[0xb0];
             random.NextBytes(struct2.EndRandom);

@@ -30,7 +30,7 @@ namespace PublicInterface
 
         protected WaitServerForm waitServerFrm;
 
-        private static readonly string ProcessPath = Process.GetCurrentProcess().MainModule.FileName.Remove(Process.GetCurrentProcess().MainModule.FileName.Length - Process.GetCurrentProcess().MainModule.ModuleName.Length);
+        private static readonly string ProcessPath = AppDomain.CurrentDomain.BaseDirectory;
         private string LogPath;
 
         protected Hx_Log cliLog;
@@ -627,12 +627,10 @@ namespace PublicInterface
         /// </summary>
         protected void LoadConfigFile()
         {
-            string curPath = Process.GetCurrentProcess().MainModule.FileName.Remove(
-                Process.GetCurrentProcess().MainModule.FileName.Length -
-                Process.GetCurrentProcess().MainModule.ModuleName.Length);
+            string curPath = AppDomain.CurrentDomain.BaseDirectory;
             string ConfigPath = curPath + "MyCSharpClient.ini";
 
-            LogPath = curPath + "MyCSharpClient.ini";
+            LogPath = curPath;
 
             // load config file
             PrivateProfile.GetString("Log", "Path", LogPath, out LogPath, ConfigPath);

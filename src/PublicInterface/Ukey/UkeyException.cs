@@ -7,6 +7,11 @@ namespace PublicInterface
 	public class UkeyException : ApplicationException
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)]
+		public UkeyException()
+		{
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		public UkeyException(string msg) : base(msg)
 		{
 		}

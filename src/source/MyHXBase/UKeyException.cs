@@ -8,6 +8,9 @@ namespace PublicInterface
     /// </summary>
     public class UkeyDeviceEventHasRegistedException : UkeyException
     {
+        public UkeyDeviceEventHasRegistedException()
+        {
+        }
         public UkeyDeviceEventHasRegistedException(string msg)
             : base(msg)
         {
@@ -29,6 +32,9 @@ namespace PublicInterface
     /// </summary>
     public class UkeyNotOpenException : UkeyException
     {
+        public UkeyNotOpenException()
+        {
+        }
         public UkeyNotOpenException(string msg)
             : base(msg)
         {
@@ -50,6 +56,9 @@ namespace PublicInterface
     /// </summary>
     public class UkeyIsOpenException : UkeyException
     {
+        public UkeyIsOpenException()
+        {
+        }
         public UkeyIsOpenException(string msg)
             : base(msg)
         {
@@ -71,6 +80,9 @@ namespace PublicInterface
     /// </summary>
     public class UkeyInvalidHandleException : UkeyException
     {
+        public UkeyInvalidHandleException()
+        {
+        }
         public UkeyInvalidHandleException(string msg)
             : base(msg)
         {
@@ -92,6 +104,9 @@ namespace PublicInterface
     /// </summary>
     public class UkeyCommandTransmitException : UkeyException
     {
+        public UkeyCommandTransmitException()
+        {
+        }
         public UkeyCommandTransmitException(string msg)
             : base(msg)
         {
@@ -113,6 +128,9 @@ namespace PublicInterface
     /// </summary>
     public class UkeyVerifyFailedException : UkeyException
     {
+        public UkeyVerifyFailedException()
+        {
+        }
         public UkeyVerifyFailedException(string msg)
             : base(msg)
         {
@@ -134,6 +152,9 @@ namespace PublicInterface
     /// </summary>
     public class UkeyBufferTooSmallException : UkeyException
     {
+        public UkeyBufferTooSmallException()
+        {
+        }
         public UkeyBufferTooSmallException(string msg)
             : base(msg)
         {
@@ -155,6 +176,9 @@ namespace PublicInterface
     /// </summary>
     public class UkeyFileOverflowException : UkeyException
     {
+        public UkeyFileOverflowException()
+        {
+        }
         public UkeyFileOverflowException(string msg)
             : base(msg)
         {
@@ -201,6 +225,9 @@ namespace PublicInterface
     /// </summary>
     public class UkeyInnerException : UkeyException
     {
+        public UkeyInnerException()
+        {
+        }
         public UkeyInnerException(string msg)
             : base(msg)
         {
