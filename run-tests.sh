@@ -17,6 +17,7 @@ fi
 
 out=tests/PublicInterface.Tests/bin/Release/net48
 dotnet build -c Release tests/PublicInterface.Tests
+gcc -shared -fPIC -O2 -Wno-deprecated-declarations -o "$out/libalgdll.so" stubs/algdll.c -lcrypto
 
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 xvfb-run -a mono "$runner" "$out/PublicInterface.Tests.dll" -noshadow
