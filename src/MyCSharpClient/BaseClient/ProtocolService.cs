@@ -670,11 +670,10 @@ namespace PublicInterface
                             "TimeStamp: {4}, \r\n    " +
                             "HasSignature: {5}, \r\n    " +
                             "Signature: {6} ({7})",
-                            1, 1,
-                            (BussinessCommand)cmd.Command, cmd.Argument.Length,
-                            hideArgument ? "(hidden)" : Hx_Convert.BytesToHexString(cmd.Argument),
+                            cmd.Command, (BussinessCommand)cmd.Command,
+                            hideArgument ? "(hidden)" : Hx_Convert.BytesToHexString(cmd.Argument), cmd.Argument.Length,
                             cmd.TimeStamp.ToString("yyyy-MM-dd hh:mm:ss.fff"), cmd.HasSignature,
-                            Hx_Convert.BytesToHexString(cmd.Signature));
+                            Hx_Convert.BytesToHexString(cmd.Signature), cmd.Signature == null ? 0 : cmd.Signature.Length);
                         cliLog.WriteLine(LogLevel.LOG_DEBUG, log);
                     }
 
@@ -770,11 +769,10 @@ namespace PublicInterface
                             "TimeStamp: {4}, \r\n    " +
                             "HasSignature: {5}, \r\n    " +
                             "Signature: {6} ({7})",
-                            1, 1,
-                            (BussinessCommand)pack.Command, pack.Argument.Length,
-                            Hx_Convert.BytesToHexString(pack.Argument),
+                            pack.Command, (BussinessCommand)pack.Command,
+                            Hx_Convert.BytesToHexString(pack.Argument), pack.Argument.Length,
                             pack.TimeStamp.ToString("yyyy-MM-dd hh:mm:ss.fff"), pack.HasSignature,
-                            Hx_Convert.BytesToHexString(pack.Signature));
+                            Hx_Convert.BytesToHexString(pack.Signature), pack.Signature == null ? 0 : pack.Signature.Length);
                         cliLog.WriteLine(LogLevel.LOG_DEBUG, log);
                     }
 
