@@ -4,20 +4,29 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 
-packages=(mono-complete xvfb xauth gcc libssl-dev)
+packages=(mono-complete xvfb xauth gcc libssl-dev dnsmasq bind9-dnsutils)
 missing=()
 for package in "${packages[@]}"; do
     dpkg -s "$package" >/dev/null 2>&1 || missing+=("$package")
 done
+sudo=""; [ "$(id -u)" -eq 0 ] || sudo=sudo
 if [ ${#missing[@]} -gt 0 ]; then
-    sudo=""; [ "$(id -u)" -eq 0 ] || sudo=sudo
     $sudo apt-get update -qq
     DEBIAN_FRONTEND=noninteractive $sudo apt-get install -y -qq --no-install-recommends "${missing[@]}"
 fi
 
 out=tests/PublicInterface.Tests/bin/Release/net48
 dotnet build -c Release tests/PublicInterface.Tests
-gcc -shared -fPIC -O2 -Wno-deprecated-declarations -o "$out/libalgdll.so" stubs/algdll.c -lcrypto
+for stub in algdll shell32; do
+    gcc -shared -fPIC -O2 -Wno-deprecated-declarations -o "$out/lib$stub.so" "stubs/$stub.c" -lcrypto
+done
+
+# the DNS server that nslookup asks, through stubs/cmd.exe
+export PATH="$PWD/stubs:$PATH" NSLOOKUP_SERVER=127.0.0.1
+pidfile="$PWD/$out/dnsmasq.pid"
+[ -f "$pidfile" ] && kill "$(cat "$pidfile")" 2>/dev/null || true
+$sudo dnsmasq --no-resolv --no-hosts --listen-address=127.0.0.1 --bind-interfaces --local=/test/ \
+    --mx-host=example.test,mail.example.test,10 --pid-file="$pidfile" --user=root
 
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 xvfb-run -a mono "$runner" "$out/PublicInterface.Tests.dll" -noshadow

@@ -578,7 +578,7 @@ namespace PublicInterface
             }
             catch (Exception exception)
             {
-                Console.WriteLine("open URL {0} failed {1}", exception);
+                Console.WriteLine("open URL {0} failed {1}", sUrl, exception);
             }
         }
 

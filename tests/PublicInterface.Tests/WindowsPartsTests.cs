@@ -1,0 +1,105 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using PublicInterface;
+using Xunit;
+
+// the message box tests find their box among the open forms: no other test may open one meanwhile
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PublicInterface.Tests
+{
+    public class WindowsPartsTests
+    {
+        [DllImport("libc")]
+        private static extern int dup(int fd);
+
+        [DllImport("libc")]
+        private static extern int dup2(int fd, int fd2);
+
+        [Fact]
+        public void OpenUrlReachesTheShell()
+        {
+            string path = Path.GetTempFileName();
+            using (FileStream file = new FileStream(path, FileMode.Create))
+            {
+                int stdout = dup(1);
+                dup2((int)file.SafeFileHandle.DangerousGetHandle(), 1);
+                PublicMethod.OpenUrl("http://example.test/a?b=1");
+                dup2(stdout, 1);
+            }
+
+            Assert.Equal("ShellExecute Open http://example.test/a?b=1\n", File.ReadAllText(path));
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void VerifyMailValidityByMxAsksTheDnsServer()
+        {
+            Assert.True(PublicMethod.VerifyMailValidityByMx("user@example.test"));
+            Assert.False(PublicMethod.VerifyMailValidityByMx("user@nomx.test"));
+            Assert.False(PublicMethod.VerifyMailValidityByMx("user@example.test;echo mail exchanger"));
+        }
+
+        /// <summary>
+        /// show a message box, read its caption and click its button from a timer
+        /// </summary>
+        private static DialogResult ShowAndClose(Func<DialogResult> show, out string caption)
+        {
+            string seen = null;
+            using (Timer timer = new Timer())
+            {
+                timer.Interval = 200;
+                timer.Tick += (sender, e) =>
+                {
+                    Form box = Application.OpenForms.Cast<Form>().LastOrDefault();
+                    if (box != null)
+                    {
+                        timer.Stop();
+                        seen = box.Text;
+                        box.Controls.OfType<Button>().First().PerformClick();
+                    }
+                };
+                timer.Start();
+                DialogResult result = show();
+                caption = seen;
+                return result;
+            }
+        }
+
+        [Fact]
+        public void MessageBoxCaptionsFollowTheIcon()
+        {
+            string caption;
+            Assert.Equal(DialogResult.OK, ShowAndClose(() => PublicMethod.ShowMessageBox("text"), out caption));
+            Assert.Equal("Info", caption);
+            ShowAndClose(() => PublicMethod.ShowMessageBox(null, "标题", "text"), out caption);
+            Assert.Equal("标题", caption);
+
+            ShowAndClose(() => PublicMethod.ShowMessageBox(null, "text", MessageBoxIcon.Question), out caption);
+            Assert.Equal("Question", caption);
+            ShowAndClose(() => PublicMethod.ShowMessageBox(null, "text", MessageBoxIcon.Error), out caption);
+            Assert.Equal("Error", caption);
+            ShowAndClose(() => PublicMethod.ShowMessageBox(null, "text", MessageBoxIcon.Warning), out caption);
+            Assert.Equal("Warning", caption);
+            ShowAndClose(() => PublicMethod.ShowMessageBox(null, "text", MessageBoxIcon.None), out caption);
+            Assert.Equal("Info", caption);
+        }
+
+        [Fact]
+        public void WaitServerFormShowsTheTextAtItsSpeed()
+        {
+            using (WaitServerForm form = new WaitServerForm())
+            {
+                form.ShowText("正在连接...");
+                form.Speed = 50;
+
+                Assert.True(form.Visible);
+                Assert.Equal("正在连接...", form.Controls.OfType<Label>().Single().Text);
+                Assert.Equal(50, form.Controls.OfType<ProgressBar>().Single().MarqueeAnimationSpeed);
+            }
+        }
+    }
+}
