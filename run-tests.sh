@@ -17,8 +17,8 @@ fi
 
 out=tests/PublicInterface.Tests/bin/Release/net48
 dotnet build -c Release tests/PublicInterface.Tests
-for stub in algdll shell32; do
-    gcc -shared -fPIC -O2 -Wno-deprecated-declarations -o "$out/lib$stub.so" "stubs/$stub.c" -lcrypto
+for stub in algdll shell32 ukey; do
+    gcc -shared -fPIC -O2 -Wl,-z,nodelete -Wno-deprecated-declarations -o "$out/lib$stub.so" "stubs/$stub.c" -lcrypto
 done
 
 # the DNS server that nslookup asks, through stubs/cmd.exe

@@ -168,5 +168,33 @@ namespace PublicInterface.Tests
             Assert.Equal(1, client.BindUkey(serial, publicKey));
             client.Disconnect();
         }
+
+        [Fact]
+        public void LogsInWithTheBoundUkey()
+        {
+            Ukey key = UkeyFile.PlugInNewKey();
+            byte[] serial = Encoding.ASCII.GetBytes("UKEY-SERIAL-0016");
+            byte[] info = new byte[628];
+            Encoding.ASCII.GetBytes("dave@example.test").CopyTo(info, 0);
+            Encoding.Unicode.GetBytes("李四").CopyTo(info, 48);
+            key.WriteSystemInfo(0, serial.Concat(new byte[] { 0x01 }).ToArray(), 0, 17);
+            key.WriteSystemInfo(65, info, 0, info.Length);
+
+            BaseClient client = Connect();
+            RegistAndLogin(client, server, "dave", "dave-password-16");
+            Assert.Equal(0, client.BindUkey(serial, key.GenPairKey()));
+
+            string email, name, industry, phone, mobile, web, province, city, qq, msn, memo;
+            Assert.Equal(1, client.Login(true, "dave", null, MachineCode, key, out email, out name, out industry,
+                out phone, out mobile, out web, out province, out city, out qq, out msn, out memo));
+            Assert.Equal("dave@example.test", email.TrimEnd('\0'));
+            Assert.Equal("李四", name.TrimEnd('\0'));
+
+            key.WriteSystemInfo(16, new byte[] { 0x00 }, 0, 1);
+            Assert.Equal(5, client.Login(true, "dave", null, MachineCode, key, out email, out name, out industry,
+                out phone, out mobile, out web, out province, out city, out qq, out msn, out memo));
+            client.Disconnect();
+            key.Close();
+        }
     }
 }

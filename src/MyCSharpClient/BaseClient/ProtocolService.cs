@@ -702,8 +702,8 @@ namespace PublicInterface
                     }
 
                     curCmd = cmd.Command;
-                    client.Send(cipherCollection[0]);
                     cmdComplete.Reset();
+                    client.Send(cipherCollection[0]);
                     bool result = cmdComplete.WaitOne(CommandResponseTime);
 
                     if (result)

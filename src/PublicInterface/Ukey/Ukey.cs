@@ -62,7 +62,7 @@ namespace PublicInterface
 
 		~Ukey()
 		{
-			if (Ukey.hNotify != -1)
+			if (Ukey.hNotify != -1 && (Environment.HasShutdownStarted || AppDomain.CurrentDomain.IsFinalizingForUnload()))
 			{
 				UnregisterDeviceNotify(Ukey.hNotify);
 			}
