@@ -4,7 +4,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 
-packages=(mono-complete xvfb xauth gcc libssl-dev dnsmasq bind9-dnsutils)
+packages=(mono-complete xvfb xauth gcc libssl-dev dnsmasq bind9-dnsutils mariadb-server)
 missing=()
 for package in "${packages[@]}"; do
     dpkg -s "$package" >/dev/null 2>&1 || missing+=("$package")
@@ -27,6 +27,13 @@ pidfile="$PWD/$out/dnsmasq.pid"
 [ -f "$pidfile" ] && kill "$(cat "$pidfile")" 2>/dev/null || true
 $sudo dnsmasq --no-resolv --no-hosts --listen-address=127.0.0.1 --bind-interfaces --local=/test/ \
     --mx-host=example.test,mail.example.test,10 --pid-file="$pidfile" --user=root
+
+# MariaDB for MySqlDb, with a test database and user; the tests read where it is from these settings
+export MYSQLDB_HOST=127.0.0.1 MYSQLDB_PORT=3306 MYSQLDB_DATABASE=publicinterface_test MYSQLDB_USER=publicinterface MYSQLDB_PASSWORD=publicinterface
+pgrep -x mariadbd >/dev/null || $sudo service mariadb start
+$sudo mariadb -e "CREATE DATABASE IF NOT EXISTS $MYSQLDB_DATABASE;
+    CREATE USER IF NOT EXISTS '$MYSQLDB_USER'@'%' IDENTIFIED BY '$MYSQLDB_PASSWORD';
+    GRANT ALL ON $MYSQLDB_DATABASE.* TO '$MYSQLDB_USER'@'%';"
 
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 xvfb-run -a mono "$runner" "$out/PublicInterface.Tests.dll" -noshadow

@@ -133,15 +133,12 @@ namespace PublicInterface
 
             string cfgPath = workpath + "MySqlConfig.ini";
             
-            LogPath = workpath + @"Logs\SqlLog\MySqlDb.txt";
+            LogPath = workpath;
             PrivateProfile.GetString("Db部分", "日志路径", LogPath, out LogPath, cfgPath);
             LogPath += @"Logs\";
             System.IO.Directory.CreateDirectory(LogPath);
             LogPath += @"MySqlDb.txt";
             LogLevel logLevel = (LogLevel)PrivateProfile.GetInt("Db部分", "日志等级", (int)LogLevel.LOG_INFORMATION, cfgPath);
-
-            PrivateProfile.GetString("Db部分", "日志路径", LogPath, out LogPath, cfgPath);
-            logLevel = (LogLevel)PrivateProfile.GetInt("Db部分", "日志等级", (int)LogLevel.LOG_INFORMATION, cfgPath);
 
             dbLog = new Hx_Log(LogPath, false, logLevel);
         }
