@@ -23,7 +23,7 @@ done
 
 # the DNS server that nslookup asks, through stubs/cmd.exe
 export PATH="$PWD/stubs:$PATH" NSLOOKUP_SERVER=127.0.0.1
-pidfile="$PWD/$out/dnsmasq.pid"
+pidfile="${TMPDIR:-/tmp}/publicinterface-dnsmasq.pid"
 [ -f "$pidfile" ] && kill "$(cat "$pidfile")" 2>/dev/null || true
 $sudo dnsmasq --no-resolv --no-hosts --listen-address=127.0.0.1 --bind-interfaces --local=/test/ \
     --mx-host=example.test,mail.example.test,10 --pid-file="$pidfile" --user=root
