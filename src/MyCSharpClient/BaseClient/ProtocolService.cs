@@ -910,7 +910,7 @@ namespace PublicInterface
                             "Signature: {7}",
                             plainPackage.Length, Hx_Convert.BytesToHexString(plainPackage),
                             pack.Command,
-                            pack.Argument.Length, Hx_Convert.BytesToHexString(pack.Argument),
+                            Hx_Convert.BytesToHexString(pack.Argument), pack.Argument.Length,
                             pack.TimeStamp.ToString("yyyy-MM-dd hh:mm:ss.fff"), pack.HasSignature,
                             Hx_Convert.BytesToHexString(pack.Signature));
                         cliLog.WriteLine(LogLevel.LOG_DEBUG, log);
