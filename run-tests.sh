@@ -24,7 +24,10 @@ done
 # the DNS server that nslookup asks, through stubs/cmd.exe
 export PATH="$PWD/stubs:$PATH" NSLOOKUP_SERVER=127.0.0.1
 pidfile="${TMPDIR:-/tmp}/publicinterface-dnsmasq.pid"
-[ -f "$pidfile" ] && kill "$(cat "$pidfile")" 2>/dev/null || true
+old_dns=$(cat "$pidfile" 2>/dev/null || true)
+if [ -n "$old_dns" ] && $sudo kill "$old_dns" 2>/dev/null; then
+    while $sudo kill -0 "$old_dns" 2>/dev/null; do sleep 0.1; done
+fi
 $sudo dnsmasq --no-resolv --no-hosts --listen-address=127.0.0.1 --bind-interfaces --local=/test/ \
     --mx-host=example.test,mail.example.test,10 --pid-file="$pidfile" --user=root
 
