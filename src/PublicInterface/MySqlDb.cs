@@ -25,6 +25,7 @@ namespace PublicInterface
         public void Connect(string svr, uint port, string database, string user, string pwd)
         {
             LoadConfigFile();
+            this.Disconnect();
             connStrBuilder = new MySqlConnectionStringBuilder();
             connStrBuilder.Server = svr;
             connStrBuilder.Port = port;
@@ -34,7 +35,6 @@ namespace PublicInterface
 
             try
             {
-                this.Disconnect();
                 conn = new MySqlConnection(connStrBuilder.ToString());
                 conn.Open();
             }
@@ -75,6 +75,7 @@ namespace PublicInterface
                         dbLog.WriteLine(LogLevel.LOG_ERROR, "重新连接数据服务器");
                         conn = new MySqlConnection(connStrBuilder.ToString());
                         conn.Open();
+                        cmd.Connection = conn;
                     }
                 }
                 catch (Exception e)
@@ -102,7 +103,7 @@ namespace PublicInterface
                     cmdRunnings++;
                     MySqlDataAdapter adapter = new MySqlDataAdapter(text, conn);
                     adapter.Fill(dataTable);
-                    break;
+                    return dataTable;
                 }
                 catch (InvalidOperationException e)
                 {
@@ -124,7 +125,7 @@ namespace PublicInterface
                 }
             }
 
-            return dataTable;
+            return null;
         }
 
         protected void LoadConfigFile()

@@ -11,14 +11,14 @@ namespace PublicInterface.Tests
         private static readonly string LogFolder = Path.Combine(Path.GetTempPath(), "mysqldb-tests") + "/";
 
         /// <summary>
-        /// connect to the server that the test command names, logging per MySqlConfig.ini
+        /// connect (a new MySqlDb, or db again) to the server that the test command names, logging per MySqlConfig.ini
         /// </summary>
-        private static MySqlDb Connect()
+        private static MySqlDb Connect(MySqlDb db)
         {
             Directory.CreateDirectory(LogFolder);
             File.WriteAllText(AppDomain.CurrentDomain.BaseDirectory + "MySqlConfig.ini",
                 "[Db部分]\n日志路径=" + LogFolder + "\n日志等级=3\n");
-            MySqlDb db = new MySqlDb();
+            db = db ?? new MySqlDb();
             db.Connect(Environment.GetEnvironmentVariable("MYSQLDB_HOST"), uint.Parse(Environment.GetEnvironmentVariable("MYSQLDB_PORT")),
                 Environment.GetEnvironmentVariable("MYSQLDB_DATABASE"), Environment.GetEnvironmentVariable("MYSQLDB_USER"),
                 Environment.GetEnvironmentVariable("MYSQLDB_PASSWORD"));
@@ -33,7 +33,7 @@ namespace PublicInterface.Tests
         [Fact]
         public void ExecutesAndQueriesRows()
         {
-            MySqlDb db = Connect();
+            MySqlDb db = Connect(null);
             db.Execute("DROP TABLE IF EXISTS people");
             db.Execute("CREATE TABLE people (id INT PRIMARY KEY, name VARCHAR(20)) CHARACTER SET utf8mb4");
 
@@ -47,12 +47,25 @@ namespace PublicInterface.Tests
         }
 
         [Fact]
+        public void ReconnectsWhenTheServerDropsTheConnection()
+        {
+            MySqlDb db = Connect(Connect(null));
+            MySqlDb other = Connect(null);
+            other.Execute("KILL " + db.Query("SELECT CONNECTION_ID()").Rows[0][0]);
+
+            Assert.Equal(0, db.Execute("DO 1"));
+            Assert.Contains("重新连接数据服务器", Log());
+            db.Disconnect();
+            other.Disconnect();
+        }
+
+        [Fact]
         public void RefusedStatementsAreLoggedInsteadOfThrown()
         {
-            MySqlDb db = Connect();
+            MySqlDb db = Connect(null);
 
             Assert.Equal(-1, db.Execute("INSERT INTO no_such_table VALUES (1)"));
-            Assert.Equal(0, db.Query("SELECT * FROM no_such_table").Rows.Count);
+            Assert.Null(db.Query("SELECT * FROM no_such_table"));
             Assert.Equal(0, db.CommandRunnings);
             Assert.Contains("INSERT INTO no_such_table VALUES (1)执行异常", Log());
             Assert.Contains("SELECT * FROM no_such_table查询异常", Log());
