@@ -111,6 +111,9 @@ namespace PublicInterface.Tests
 
             Assert.Equal(data, system);
             Assert.Equal(data, user);
+            key.WriteSystemInfo(0, data, 100, 20);
+            key.ReadSystemInfo(system, 0, 0, 20);
+            Assert.Equal(data.Skip(100).Take(20), system.Take(20));
             Assert.Throws<UkeyFileOverflowException>(() => key.ReadUserInfo(new byte[300], 0, 900, 300));
             key.Close();
         }

@@ -328,7 +328,7 @@ namespace PublicInterface
 			int i = 0;
 			uint num = 0;
 			int lenTemp = 0;
-			IntPtr intptr = PublicMethod.CopyArrayToIntPtr(pbData);
+			IntPtr intptr = PublicMethod.CopyArrayToIntPtr(pbData, index, dwDataLen);
 			for (; i < round; i++)
 			{
 				num = (uint)Ukey.WriteSystemInfo(this.ukeyHandle, (uint)(dwFileOffset + lenTemp), intptr + lenTemp, 128);
