@@ -197,7 +197,10 @@ namespace PublicInterface
         {
             byte[] dstArray = null;
             byte[] src = null;
-            DecodeCipherPack(cipherPackage, out src, out dstArray);
+            if (DecodeCipherPack(cipherPackage, out src, out dstArray) != 0)
+            {
+                throw new ArgumentOutOfRangeException("cipherPackage");
+            }
             for (int i = 0; i < 8; i++)
             {
                 src[i] = (byte) (src[i] ^ TransKey[i]);

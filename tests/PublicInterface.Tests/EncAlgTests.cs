@@ -79,6 +79,10 @@ namespace PublicInterface.Tests
                 Assert.Equal(signed, back.HasSignature);
                 Assert.Equal(pack.Signature, back.Signature);
             }
+
+            byte[] shortPlain;
+            TransPack shortPack;
+            Assert.Throws<ArgumentOutOfRangeException>(() => PublicMethod.Extract(new byte[15], out shortPlain, out shortPack));
         }
 
         [Fact]
