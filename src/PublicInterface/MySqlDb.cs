@@ -102,6 +102,7 @@ namespace PublicInterface
                 {
                     cmdRunnings++;
                     MySqlDataAdapter adapter = new MySqlDataAdapter(text, conn);
+                    dataTable.Clear();
                     adapter.Fill(dataTable);
                     return dataTable;
                 }

@@ -1,6 +1,8 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
 using PublicInterface;
 using Xunit;
 
@@ -47,7 +49,7 @@ namespace PublicInterface.Tests
         }
 
         [Fact]
-        public void ReconnectsWhenTheServerDropsTheConnection()
+        public async Task ReconnectsWhenTheServerDropsTheConnection()
         {
             MySqlDb db = Connect(Connect(null));
             MySqlDb other = Connect(null);
@@ -55,6 +57,17 @@ namespace PublicInterface.Tests
 
             Assert.Equal(0, db.Execute("DO 1"));
             Assert.Contains("重新连接数据服务器", Log());
+
+            // dropped again while the third row is computed, after the first two have been read: the retry gives each row once
+            object id = db.Query("SELECT CONNECTION_ID()").Rows[0][0];
+            Task kill = Task.Run(() =>
+            {
+                Thread.Sleep(1000);
+                other.Execute("KILL " + id);
+            });
+            DataTable table = db.Query("SELECT n, REPEAT('x', 40000), SLEEP(IF(n = 3, 2, 0)) FROM (SELECT 1 n UNION ALL SELECT 2 UNION ALL SELECT 3) t");
+            await kill;
+            Assert.Equal(3, table.Rows.Count);
             db.Disconnect();
             other.Disconnect();
         }
