@@ -7,7 +7,6 @@ namespace PublicInterface
     using System.Diagnostics;
     using System.IO;
     using System.Net.Sockets;
-    using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
     using System.Runtime.Serialization.Formatters.Binary;
     using System.Security.Cryptography;
@@ -23,19 +22,16 @@ namespace PublicInterface
         [DllImport("shell32.dll", EntryPoint="ShellExecute")]
         public static extern IntPtr ShellExecute(IntPtr hwnd, string lpOperation, string lpFile, string lpParameters, string lpDirectory, ShowCommands nShowCmd);
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static PublicMethod()
         {
             TransKey = Encoding.ASCII.GetBytes("TCRTSEC003");
             ukeyHandle = -1;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public PublicMethod()
         {
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool ArrayCompare<T>(T[] a1, int index1, T[] a2, int index2, int length, CompareT<T> Predicate)
         {
             for (int i = 0; i < length; i++)
@@ -48,7 +44,6 @@ namespace PublicInterface
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool CheckAccountInvalidChar(string acnt)
         {
             char[] chArray = new char[] { '~', '`', '!', '#', '$', '%', '^', '&', '*', '(', ')', '+', '=', '{', '}', '[', ']', '|', '\\', ':', ';', '"', '\'', '<', '>', ',', '?', '/', ' ' };
@@ -59,7 +54,6 @@ namespace PublicInterface
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool CheckEmailInvalidChar(string mail)
         {
             char[] chArray = new char[] { '~', '`', '!', '#', '$', '%', '^', '&', '*', '(', ')', '+', '=', '{', '}', '[', ']', '|', '\\', ':', ';', '"', '\'', '<', '>', ',', '?', '/', ' ' };
@@ -70,7 +64,6 @@ namespace PublicInterface
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool CheckMailString(string mail)
         {
             if (mail.Length < 5)
@@ -90,7 +83,6 @@ namespace PublicInterface
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool CheckPasswordInvalidChar(string pwd)
         {
             char[] chArray = new char[] { '\\', '"', '\'', ',', '?', '/', ' ' };
@@ -101,7 +93,6 @@ namespace PublicInterface
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static int DecodeCipherPack(byte[] cipherPackage, out byte[] key, out byte[] cipher)
         {
             key = null;
@@ -117,7 +108,6 @@ namespace PublicInterface
             return 0;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static object Deserialize(byte[] data)
         {
             object obj2 = null;
@@ -132,7 +122,6 @@ namespace PublicInterface
             return obj2;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static object Deserialize(byte[] data, int index, int length)
         {
             object obj2 = null;
@@ -147,7 +136,6 @@ namespace PublicInterface
             return obj2;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static int BcdToInt(byte b)
         {
             int num = b >> 4;
@@ -159,7 +147,6 @@ namespace PublicInterface
             return ((num * 10) + num2);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte IntToBcd(int n)
         {
             byte num = (byte) n;
@@ -170,7 +157,6 @@ namespace PublicInterface
             return Convert.ToByte((int) (((num / 10) << 4) | (num % 10)));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static int EncodeCipherPack(byte[] key, byte[] cipher, out byte[] cipherPackage)
         {
             cipherPackage = null;
@@ -192,7 +178,6 @@ namespace PublicInterface
             return 0;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Extract(byte[] cipherPackage, out byte[] plain, out TransPack pack)
         {
             byte[] dstArray = null;
@@ -225,7 +210,6 @@ namespace PublicInterface
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetMailDomain(string mail)
         {
             int index = mail.IndexOf('@');
@@ -236,7 +220,6 @@ namespace PublicInterface
             return mail.Substring(index + 1);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetTopDomain(string url)
         {
             int startIndex = url.IndexOf("http://", 0, url.Length, StringComparison.CurrentCultureIgnoreCase);
@@ -272,7 +255,6 @@ namespace PublicInterface
             return url;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string RemoveHtmlTag(string str)
         {
             for (int index = str.IndexOf('<'); index != -1; index = str.IndexOf('<'))
@@ -287,7 +269,6 @@ namespace PublicInterface
             return str;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void CopyArrayToIntPtr(byte[] arr, int index, ref IntPtr ptr, int count)
         {
             if ((arr != null) && (count != 0))
@@ -304,7 +285,6 @@ namespace PublicInterface
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static IntPtr CopyArrayToIntPtr(byte[] arr, int index, int count)
         {
             IntPtr zero = IntPtr.Zero;
@@ -312,7 +292,6 @@ namespace PublicInterface
             return zero;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static IntPtr CopyArrayToIntPtr(byte[] arr, int count)
         {
             IntPtr zero = IntPtr.Zero;
@@ -320,7 +299,6 @@ namespace PublicInterface
             return zero;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static IntPtr CopyArrayToIntPtr(byte[] arr)
         {
             IntPtr zero = IntPtr.Zero;
@@ -328,7 +306,6 @@ namespace PublicInterface
             return zero;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void CopyIntPtrToArray(IntPtr ptr, ref byte[] arr, int index, int count)
         {
             if ((ptr == IntPtr.Zero) || (count == 0))
@@ -342,7 +319,6 @@ namespace PublicInterface
             Marshal.Copy(ptr, arr, index, count);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] CopyIntPtrToArray(IntPtr ptr, int count)
         {
             byte[] arr = null;
@@ -350,7 +326,6 @@ namespace PublicInterface
             return arr;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool VerifyFile(string file)
         {
             byte[] buffer = File.ReadAllBytes(file);
@@ -366,7 +341,6 @@ namespace PublicInterface
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool VerifyMailValidityByMx(string mail)
         {
             string str = mail;
@@ -399,25 +373,21 @@ namespace PublicInterface
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static DialogResult ShowMessageBox(string text)
         {
             return ShowMessageBox(null, text);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static DialogResult ShowMessageBox(IWin32Window handle, string text)
         {
             return MessageBox.Show(handle, text, "Info", MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static DialogResult ShowMessageBox(IWin32Window handle, string title, string text)
         {
             return MessageBox.Show(handle, text, title, MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static DialogResult ShowMessageBox(IWin32Window handle, string text, MessageBoxIcon icon)
         {
             string caption;
@@ -446,7 +416,6 @@ namespace PublicInterface
             return MessageBox.Show(handle, text, caption, MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] Compress(TransPack pack)
         {
             byte[] cipherPackage = null;
@@ -492,7 +461,6 @@ namespace PublicInterface
             return cipherPackage;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] LoadFileBytes(string path)
         {
             byte[] buffer = File.ReadAllBytes(path);
@@ -525,14 +493,12 @@ namespace PublicInterface
             return sourceArray;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string LoadFileText(string path)
         {
             byte[] bytes = LoadFileBytes(path);
             return Encoding.Unicode.GetString(bytes);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SaveFileBytes(string path, byte[] data)
         {
             EncryptedFileStruct struct2 = new EncryptedFileStruct();
@@ -565,14 +531,12 @@ namespace PublicInterface
             File.WriteAllBytes(path, destinationArray);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SaveFileText(string path, string text)
         {
             byte[] bytes = Encoding.Unicode.GetBytes(text);
             SaveFileBytes(path, bytes);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void OpenUrl(string sUrl)
         {
             try
@@ -585,7 +549,6 @@ namespace PublicInterface
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] Serialize(object obj)
         {
             byte[] buffer = null;
@@ -606,7 +569,6 @@ namespace PublicInterface
 
         public static byte[] TransmissonKey
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return TransKey;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using YC8OC9ybnMTkLRMSm4;
 namespace PublicInterface {
     public static class PublicSearcherData {
@@ -8,7 +7,6 @@ namespace PublicInterface {
         public static readonly SortedList<Country, string> CountryNameMap;
         public static readonly SortedList<Searcher, string> SearcherNameMap;
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static PublicSearcherData() {
             i.ydTQHNnzTs7yL();
             (SearcherNameMap = new SortedList<Searcher, string>()).Add(Searcher.Google, Searcher.Google.ToString());
