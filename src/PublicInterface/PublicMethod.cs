@@ -46,8 +46,8 @@ namespace PublicInterface
 
         public static bool CheckAccountInvalidChar(string acnt)
         {
-            char[] chArray = new char[] { '~', '`', '!', '#', '$', '%', '^', '&', '*', '(', ')', '+', '=', '{', '}', '[', ']', '|', '\\', ':', ';', '"', '\'', '<', '>', ',', '?', '/', ' ' };
-            if (acnt.IndexOfAny(chArray) != -1)
+            char[] invalidChars = new char[] { '~', '`', '!', '#', '$', '%', '^', '&', '*', '(', ')', '+', '=', '{', '}', '[', ']', '|', '\\', ':', ';', '"', '\'', '<', '>', ',', '?', '/', ' ' };
+            if (acnt.IndexOfAny(invalidChars) != -1)
             {
                 return true;
             }
@@ -56,8 +56,8 @@ namespace PublicInterface
 
         public static bool CheckEmailInvalidChar(string mail)
         {
-            char[] chArray = new char[] { '~', '`', '!', '#', '$', '%', '^', '&', '*', '(', ')', '+', '=', '{', '}', '[', ']', '|', '\\', ':', ';', '"', '\'', '<', '>', ',', '?', '/', ' ' };
-            if (mail.IndexOfAny(chArray) != -1)
+            char[] invalidChars = new char[] { '~', '`', '!', '#', '$', '%', '^', '&', '*', '(', ')', '+', '=', '{', '}', '[', ']', '|', '\\', ':', ';', '"', '\'', '<', '>', ',', '?', '/', ' ' };
+            if (mail.IndexOfAny(invalidChars) != -1)
             {
                 return true;
             }
@@ -85,8 +85,8 @@ namespace PublicInterface
 
         public static bool CheckPasswordInvalidChar(string pwd)
         {
-            char[] chArray = new char[] { '\\', '"', '\'', ',', '?', '/', ' ' };
-            if (pwd.IndexOfAny(chArray) != -1)
+            char[] invalidChars = new char[] { '\\', '"', '\'', ',', '?', '/', ' ' };
+            if (pwd.IndexOfAny(invalidChars) != -1)
             {
                 return true;
             }
@@ -110,51 +110,51 @@ namespace PublicInterface
 
         public static object Deserialize(byte[] data)
         {
-            object obj2 = null;
+            object obj = null;
             BinaryFormatter formatter = new BinaryFormatter();
             try
             {
-                obj2 = formatter.Deserialize(new MemoryStream(data));
+                obj = formatter.Deserialize(new MemoryStream(data));
             }
             catch (Exception)
             {
             }
-            return obj2;
+            return obj;
         }
 
         public static object Deserialize(byte[] data, int index, int length)
         {
-            object obj2 = null;
+            object obj = null;
             BinaryFormatter formatter = new BinaryFormatter();
             try
             {
-                obj2 = formatter.Deserialize(new MemoryStream(data, index, length));
+                obj = formatter.Deserialize(new MemoryStream(data, index, length));
             }
             catch (Exception)
             {
             }
-            return obj2;
+            return obj;
         }
 
         public static int BcdToInt(byte b)
         {
-            int num = b >> 4;
-            int num2 = b & 15;
-            if ((num > 10) || (num2 > 10))
+            int high = b >> 4;
+            int low = b & 15;
+            if ((high > 10) || (low > 10))
             {
                 throw new ArgumentOutOfRangeException();
             }
-            return ((num * 10) + num2);
+            return ((high * 10) + low);
         }
 
         public static byte IntToBcd(int n)
         {
-            byte num = (byte) n;
-            if ((num < 0) || (num > 0x63))
+            byte value = (byte) n;
+            if ((value < 0) || (value > 0x63))
             {
                 throw new ArgumentOutOfRangeException();
             }
-            return Convert.ToByte((int) (((num / 10) << 4) | (num % 10)));
+            return Convert.ToByte(((value / 10) << 4) | (value % 10));
         }
 
         private static int EncodeCipherPack(byte[] key, byte[] cipher, out byte[] cipherPackage)
@@ -169,34 +169,34 @@ namespace PublicInterface
                 return 2;
             }
             cipherPackage = new byte[cipher.Length + 0x10];
-            byte[] buffer = new byte[8];
-            new Random().NextBytes(buffer);
-            Array.Copy(buffer, cipherPackage, 4);
+            byte[] random = new byte[8];
+            new Random().NextBytes(random);
+            Array.Copy(random, cipherPackage, 4);
             Array.Copy(key, 0, cipherPackage, 4, 8);
             Array.Copy(cipher, 0, cipherPackage, 12, cipher.Length);
-            Array.Copy(buffer, 4, cipherPackage, cipher.Length + 12, 4);
+            Array.Copy(random, 4, cipherPackage, cipher.Length + 12, 4);
             return 0;
         }
 
         public static void Extract(byte[] cipherPackage, out byte[] plain, out TransPack pack)
         {
-            byte[] dstArray = null;
-            byte[] src = null;
-            if (DecodeCipherPack(cipherPackage, out src, out dstArray) != 0)
+            byte[] cipher = null;
+            byte[] key = null;
+            if (DecodeCipherPack(cipherPackage, out key, out cipher) != 0)
             {
                 throw new ArgumentOutOfRangeException("cipherPackage");
             }
             for (int i = 0; i < 8; i++)
             {
-                src[i] = (byte) (src[i] ^ TransKey[i]);
+                key[i] = (byte) (key[i] ^ TransKey[i]);
             }
-            plain = EncAlg.Decrypt_Des(dstArray, src);
+            plain = EncAlg.Decrypt_Des(cipher, key);
             pack.Command = plain[0];
             pack.Argument = new byte[plain.Length - 0x89];
             Array.Copy(plain, 1, pack.Argument, 0, plain.Length - 0x89);
-            byte[] buffer3 = new byte[7];
-            Array.Copy(plain, plain.Length - 0x88, buffer3, 0, 7);
-            pack.TimeStamp = new DateTime((BcdToInt(buffer3[0]) * 100) + BcdToInt(buffer3[1]), BcdToInt(buffer3[2]), BcdToInt(buffer3[3]), BcdToInt(buffer3[4]), BcdToInt(buffer3[5]), BcdToInt(buffer3[6]));
+            byte[] timeStamp = new byte[7];
+            Array.Copy(plain, plain.Length - 0x88, timeStamp, 0, 7);
+            pack.TimeStamp = new DateTime((BcdToInt(timeStamp[0]) * 100) + BcdToInt(timeStamp[1]), BcdToInt(timeStamp[2]), BcdToInt(timeStamp[3]), BcdToInt(timeStamp[4]), BcdToInt(timeStamp[5]), BcdToInt(timeStamp[6]));
             if ((plain[plain.Length - 0x81] & 1) == 1)
             {
                 pack.HasSignature = true;
@@ -259,12 +259,12 @@ namespace PublicInterface
         {
             for (int index = str.IndexOf('<'); index != -1; index = str.IndexOf('<'))
             {
-                int num2 = str.IndexOf('>', index);
-                if (num2 == -1)
+                int end = str.IndexOf('>', index);
+                if (end == -1)
                 {
                     break;
                 }
-                str = str.Remove(index, (num2 + 1) - index);
+                str = str.Remove(index, (end + 1) - index);
             }
             return str;
         }
@@ -287,23 +287,23 @@ namespace PublicInterface
 
         public static IntPtr CopyArrayToIntPtr(byte[] arr, int index, int count)
         {
-            IntPtr zero = IntPtr.Zero;
-            CopyArrayToIntPtr(arr, index, ref zero, count);
-            return zero;
+            IntPtr ptr = IntPtr.Zero;
+            CopyArrayToIntPtr(arr, index, ref ptr, count);
+            return ptr;
         }
 
         public static IntPtr CopyArrayToIntPtr(byte[] arr, int count)
         {
-            IntPtr zero = IntPtr.Zero;
-            CopyArrayToIntPtr(arr, 0, ref zero, count);
-            return zero;
+            IntPtr ptr = IntPtr.Zero;
+            CopyArrayToIntPtr(arr, 0, ref ptr, count);
+            return ptr;
         }
 
         public static IntPtr CopyArrayToIntPtr(byte[] arr)
         {
-            IntPtr zero = IntPtr.Zero;
-            CopyArrayToIntPtr(arr, 0, ref zero, arr.Length);
-            return zero;
+            IntPtr ptr = IntPtr.Zero;
+            CopyArrayToIntPtr(arr, 0, ref ptr, arr.Length);
+            return ptr;
         }
 
         public static void CopyIntPtrToArray(IntPtr ptr, ref byte[] arr, int index, int count)
@@ -330,10 +330,10 @@ namespace PublicInterface
         {
             byte[] buffer = File.ReadAllBytes(file);
             byte[] hash = MD5.Create().ComputeHash(buffer, 0, buffer.Length - 0xc0);
-            int num = buffer.Length - 0xc0;
+            int hashIndex = buffer.Length - 0xc0;
             for (int i = 0; i < 0x10; i++)
             {
-                if (buffer[num + i] != hash[i])
+                if (buffer[hashIndex + i] != hash[i])
                 {
                     return false;
                 }
@@ -343,29 +343,29 @@ namespace PublicInterface
 
         public static bool VerifyMailValidityByMx(string mail)
         {
-            string str = mail;
+            string domain = mail;
             int index = mail.IndexOf('@');
             if ((index != -1) && (index != (mail.Length - 1)))
             {
-                str = mail.Substring(index + 1);
+                domain = mail.Substring(index + 1);
             }
-            if (!Regex.IsMatch(str, @"^[A-Za-z0-9][A-Za-z0-9.\-]*$"))
+            if (!Regex.IsMatch(domain, @"^[A-Za-z0-9][A-Za-z0-9.\-]*$"))
             {
                 return false;
             }
-            ProcessStartInfo info1 = new ProcessStartInfo();
-            info1.UseShellExecute = false;
-            info1.RedirectStandardInput = true;
-            info1.RedirectStandardOutput = true;
-            info1.FileName = "cmd.exe";
-            info1.CreateNoWindow = true;
-            info1.Arguments = "/c nslookup -q=mx " + str;
-            Process process = Process.Start(info1);
+            ProcessStartInfo startInfo = new ProcessStartInfo();
+            startInfo.UseShellExecute = false;
+            startInfo.RedirectStandardInput = true;
+            startInfo.RedirectStandardOutput = true;
+            startInfo.FileName = "cmd.exe";
+            startInfo.CreateNoWindow = true;
+            startInfo.Arguments = "/c nslookup -q=mx " + domain;
+            Process process = Process.Start(startInfo);
             StreamReader standardOutput = process.StandardOutput;
-            string str2 = "";
-            while ((str2 = standardOutput.ReadLine()) != null)
+            string line = "";
+            while ((line = standardOutput.ReadLine()) != null)
             {
-                if (str2.IndexOf("mail exchanger") != -1)
+                if (line.IndexOf("mail exchanger") != -1)
                 {
                     return true;
                 }
@@ -391,8 +391,7 @@ namespace PublicInterface
         public static DialogResult ShowMessageBox(IWin32Window handle, string text, MessageBoxIcon icon)
         {
             string caption;
-            MessageBoxIcon icon2 = icon;
-            switch (icon2)
+            switch (icon)
             {
                 case MessageBoxIcon.Question:
                     caption = "Question";
@@ -403,7 +402,7 @@ namespace PublicInterface
                     break;
 
                 default:
-                    if (icon2 == MessageBoxIcon.Exclamation)
+                    if (icon == MessageBoxIcon.Exclamation)
                     {
                         caption = "Warning";
                     }
@@ -419,12 +418,12 @@ namespace PublicInterface
         public static byte[] Compress(TransPack pack)
         {
             byte[] cipherPackage = null;
-            byte[] buffer = new byte[8];
-            EncAlg.GenRand(buffer);
-            byte[] buffer2 = new byte[8];
+            byte[] key = new byte[8];
+            EncAlg.GenRand(key);
+            byte[] desKey = new byte[8];
             for (int i = 0; i < 8; i++)
             {
-                buffer2[i] = (byte) (buffer[i] ^ TransKey[i]);
+                desKey[i] = (byte) (key[i] ^ TransKey[i]);
             }
             int length = 9;
             if (pack.Argument != null)
@@ -432,32 +431,32 @@ namespace PublicInterface
                 length += pack.Argument.Length;
             }
             length += 0x80;
-            byte[] src = new byte[length];
-            src[0] = pack.Command;
-            int dstIndex = 1;
+            byte[] plain = new byte[length];
+            plain[0] = pack.Command;
+            int index = 1;
             if (pack.Argument != null)
             {
-                Array.Copy(pack.Argument, 0, src, 1, pack.Argument.Length);
-                dstIndex += pack.Argument.Length;
+                Array.Copy(pack.Argument, 0, plain, 1, pack.Argument.Length);
+                index += pack.Argument.Length;
             }
-            src[dstIndex++] = IntToBcd(pack.TimeStamp.Year / 100);
-            src[dstIndex++] = IntToBcd(pack.TimeStamp.Year % 100);
-            src[dstIndex++] = IntToBcd(pack.TimeStamp.Month);
-            src[dstIndex++] = IntToBcd(pack.TimeStamp.Day);
-            src[dstIndex++] = IntToBcd(pack.TimeStamp.Hour);
-            src[dstIndex++] = IntToBcd(pack.TimeStamp.Minute);
-            src[dstIndex++] = IntToBcd(pack.TimeStamp.Second);
+            plain[index++] = IntToBcd(pack.TimeStamp.Year / 100);
+            plain[index++] = IntToBcd(pack.TimeStamp.Year % 100);
+            plain[index++] = IntToBcd(pack.TimeStamp.Month);
+            plain[index++] = IntToBcd(pack.TimeStamp.Day);
+            plain[index++] = IntToBcd(pack.TimeStamp.Hour);
+            plain[index++] = IntToBcd(pack.TimeStamp.Minute);
+            plain[index++] = IntToBcd(pack.TimeStamp.Second);
             if (pack.HasSignature)
             {
-                src[dstIndex++] = 1;
-                Array.Copy(pack.Signature, 0, src, dstIndex, 0x80);
+                plain[index++] = 1;
+                Array.Copy(pack.Signature, 0, plain, index, 0x80);
             }
             else
             {
-                src[dstIndex++] = 0;
+                plain[index++] = 0;
             }
-            byte[] dst = EncAlg.Encrypt_Des(src, ref buffer2);
-            EncodeCipherPack(buffer, dst, out cipherPackage);
+            byte[] cipher = EncAlg.Encrypt_Des(plain, ref desKey);
+            EncodeCipherPack(key, cipher, out cipherPackage);
             return cipherPackage;
         }
 
@@ -465,32 +464,32 @@ namespace PublicInterface
         {
             byte[] buffer = File.ReadAllBytes(path);
             int index = 0;
-            EncryptedFileStruct struct2 = new EncryptedFileStruct {
+            EncryptedFileStruct encryptedFile = new EncryptedFileStruct {
                 HeadRandomCount = buffer[index++]
             };
-            if (buffer.Length < ((struct2.HeadRandomCount * 4) + 0xcd))
+            if (buffer.Length < ((encryptedFile.HeadRandomCount * 4) + 0xcd))
             {
                 throw new Exception("解密失败,文件已损坏！");
             }
-            index += struct2.HeadRandomCount * 4;
-            struct2.Key = new byte[8];
-            Array.Copy(buffer, index, struct2.Key, 0, 8);
+            index += encryptedFile.HeadRandomCount * 4;
+            encryptedFile.Key = new byte[8];
+            Array.Copy(buffer, index, encryptedFile.Key, 0, 8);
             index += 8;
-            struct2.CipherLength = HX_Base.Hx_Convert.ByteArrayToInt(buffer, index);
+            encryptedFile.CipherLength = Hx_Convert.ByteArrayToInt(buffer, index);
             index += 4;
-            if (((struct2.CipherLength + index) + 0xc0) != buffer.Length)
+            if (((encryptedFile.CipherLength + index) + 0xc0) != buffer.Length)
             {
                 throw new Exception("解密失败,文件已损坏！");
             }
-            struct2.Cipher = new byte[struct2.CipherLength];
-            Array.Copy(buffer, index, struct2.Cipher, 0, struct2.CipherLength);
-            index += struct2.CipherLength;
-            byte[] sourceArray = EncAlg.Decrypt_Des(struct2.Cipher, struct2.Key);
-            if (sourceArray == null)
+            encryptedFile.Cipher = new byte[encryptedFile.CipherLength];
+            Array.Copy(buffer, index, encryptedFile.Cipher, 0, encryptedFile.CipherLength);
+            index += encryptedFile.CipherLength;
+            byte[] plain = EncAlg.Decrypt_Des(encryptedFile.Cipher, encryptedFile.Key);
+            if (plain == null)
             {
                 throw new Exception("解密失败,可能授权文件已损坏！");
             }
-            return sourceArray;
+            return plain;
         }
 
         public static string LoadFileText(string path)
@@ -501,34 +500,34 @@ namespace PublicInterface
 
         public static void SaveFileBytes(string path, byte[] data)
         {
-            EncryptedFileStruct struct2 = new EncryptedFileStruct();
+            EncryptedFileStruct encryptedFile = new EncryptedFileStruct();
             Random random = new Random();
-            struct2.HeadRandomCount = Convert.ToByte(random.Next(1, 0x10));
-            struct2.HeadRandom = new byte[struct2.HeadRandomCount * 4];
-            random.NextBytes(struct2.HeadRandom);
-            struct2.Key = null;
-            struct2.Cipher = EncAlg.Encrypt_Des(data, ref struct2.Key);
-            struct2.CipherLength = struct2.Cipher.Length;
-            struct2.EndRandom = new byte[0xb0];
-            random.NextBytes(struct2.EndRandom);
-            int length = (((((1 + struct2.HeadRandom.Length) + 8) + 4) + struct2.CipherLength) + 0x10) + 0xb0;
-            byte[] destinationArray = new byte[length];
+            encryptedFile.HeadRandomCount = Convert.ToByte(random.Next(1, 0x10));
+            encryptedFile.HeadRandom = new byte[encryptedFile.HeadRandomCount * 4];
+            random.NextBytes(encryptedFile.HeadRandom);
+            encryptedFile.Key = null;
+            encryptedFile.Cipher = EncAlg.Encrypt_Des(data, ref encryptedFile.Key);
+            encryptedFile.CipherLength = encryptedFile.Cipher.Length;
+            encryptedFile.EndRandom = new byte[0xb0];
+            random.NextBytes(encryptedFile.EndRandom);
+            int length = (((((1 + encryptedFile.HeadRandom.Length) + 8) + 4) + encryptedFile.CipherLength) + 0x10) + 0xb0;
+            byte[] buffer = new byte[length];
             int index = 0;
-            destinationArray[index++] = struct2.HeadRandomCount;
-            Array.Copy(struct2.HeadRandom, 0, destinationArray, index, struct2.HeadRandom.Length);
-            index += struct2.HeadRandom.Length;
-            Array.Copy(struct2.Key, 0, destinationArray, index, 8);
+            buffer[index++] = encryptedFile.HeadRandomCount;
+            Array.Copy(encryptedFile.HeadRandom, 0, buffer, index, encryptedFile.HeadRandom.Length);
+            index += encryptedFile.HeadRandom.Length;
+            Array.Copy(encryptedFile.Key, 0, buffer, index, 8);
             index += 8;
-            byte[] lengthBytes = HX_Base.Hx_Convert.IntToByteArray(struct2.CipherLength);
-            Array.Copy(lengthBytes, 0, destinationArray, index, 4);
+            byte[] lengthBytes = Hx_Convert.IntToByteArray(encryptedFile.CipherLength);
+            Array.Copy(lengthBytes, 0, buffer, index, 4);
             index += 4;
-            Array.Copy(struct2.Cipher, 0, destinationArray, index, struct2.CipherLength);
-            index += struct2.CipherLength;
-            byte[] hash = MD5.Create().ComputeHash(destinationArray, 0, index);
-            Array.Copy(hash, 0, destinationArray, index, 0x10);
+            Array.Copy(encryptedFile.Cipher, 0, buffer, index, encryptedFile.CipherLength);
+            index += encryptedFile.CipherLength;
+            byte[] hash = MD5.Create().ComputeHash(buffer, 0, index);
+            Array.Copy(hash, 0, buffer, index, 0x10);
             index += 0x10;
-            Array.Copy(struct2.EndRandom, 0, destinationArray, index, 0xb0);
-            File.WriteAllBytes(path, destinationArray);
+            Array.Copy(encryptedFile.EndRandom, 0, buffer, index, 0xb0);
+            File.WriteAllBytes(path, buffer);
         }
 
         public static void SaveFileText(string path, string text)
