@@ -106,7 +106,7 @@ namespace PublicInterface
 		public static Ukey FindFirst()
 		{
 			int ukeyHandle = -1;
-			uint num = (uint)Ukey.FindFirst(out ukeyHandle);
+			uint num = Ukey.FindFirst(out ukeyHandle);
 			if (num != 0)
 			{
 				Ukey.ThrowException(num);
@@ -120,20 +120,20 @@ namespace PublicInterface
 
 		public static Ukey[] FindAll()
 		{
-			uint num = 16;
+			uint count = 16;
 			IntPtr intPtr = Marshal.AllocHGlobal(64);
-			uint num2 = Ukey.FindAll(intPtr, out num);
-			if (num2 != 0)
+			uint errorCode = Ukey.FindAll(intPtr, out count);
+			if (errorCode != 0)
 			{
 				Marshal.FreeHGlobal(intPtr);
-				Ukey.ThrowException(num2);
+				Ukey.ThrowException(errorCode);
 				throw new Exception("It's impossible.");
 			}
 			Ukey[] array = null;
 			try
 			{
-				array = new Ukey[num];
-				for (int i = 0; i < (long)((ulong)num); i++)
+				array = new Ukey[count];
+				for (int i = 0; i < count; i++)
 				{
 					byte[] pArray = PublicMethod.CopyIntPtrToArray(intPtr + 4 * i, 4);
 					int ukeyHandle = HX_Base.Hx_Convert.ByteArrayToInt(pArray, true);
@@ -156,7 +156,7 @@ namespace PublicInterface
 
 		public bool Open(string szPin, out int remain)
 		{
-			uint num = (uint)Ukey.Open(this.ukeyHandle, szPin, out remain);
+			uint num = Ukey.Open(this.ukeyHandle, szPin, out remain);
 			if (num != 0)
 			{
 				Ukey.ThrowException(num);
@@ -178,7 +178,7 @@ namespace PublicInterface
 
 		public bool ChangePin(string szOldPin, string szNewPin, out int remain)
 		{
-			uint num = (uint)Ukey.ChangePin(this.ukeyHandle, szOldPin, szNewPin, out remain);
+			uint num = Ukey.ChangePin(this.ukeyHandle, szOldPin, szNewPin, out remain);
 			if (num != 0)
 			{
 				Ukey.ThrowException(num);
@@ -192,7 +192,7 @@ namespace PublicInterface
 
 		public bool ReloadPin(string szPin, out int remain)
 		{
-			uint num = (uint)Ukey.ReloadPin(this.ukeyHandle, szPin, out remain);
+			uint num = Ukey.ReloadPin(this.ukeyHandle, szPin, out remain);
 			if (num != 0)
 			{
 				Ukey.ThrowException(num);
@@ -208,7 +208,7 @@ namespace PublicInterface
 		public byte[] GenRand()
 		{
 			IntPtr intPtr = Marshal.AllocHGlobal(8);
-			uint num = (uint)Ukey.GenRand(this.ukeyHandle, intPtr);
+			uint num = Ukey.GenRand(this.ukeyHandle, intPtr);
 			byte[] result = null;
 			if (num != 0)
 			{
@@ -229,7 +229,7 @@ namespace PublicInterface
 		{
 			byte[] result = null;
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
-			uint num = (uint)Ukey.GenPairKey(this.ukeyHandle, intPtr);
+			uint num = Ukey.GenPairKey(this.ukeyHandle, intPtr);
 			if (num != 0)
 			{
 				Marshal.FreeHGlobal(intPtr);
@@ -254,7 +254,7 @@ namespace PublicInterface
 			IntPtr intPtr = Marshal.AllocHGlobal(count);
 			Marshal.Copy(pbData, index, intPtr, count);
 			IntPtr intPtr2 = Marshal.AllocHGlobal(128);
-			uint num = (uint)Ukey.Signature(this.ukeyHandle, intPtr, (uint)count, intPtr2);
+			uint num = Ukey.Signature(this.ukeyHandle, intPtr, (uint)count, intPtr2);
 			if (num == 0)
 			{
 				PublicMethod.CopyIntPtrToArray(intPtr2, ref pbSignature, indexSign, 128);
@@ -282,7 +282,7 @@ namespace PublicInterface
 		{
 			IntPtr intPtr = PublicMethod.CopyArrayToIntPtr(pbData, dataIndex, dwDataLen);
 			IntPtr intPtr2 = PublicMethod.CopyArrayToIntPtr(pbSignature, signIndex, 128);
-			uint num = (uint)Ukey.Verify(this.ukeyHandle, intPtr, (uint)dwDataLen, intPtr2);
+			uint num = Ukey.Verify(this.ukeyHandle, intPtr, (uint)dwDataLen, intPtr2);
 			Marshal.FreeHGlobal(intPtr);
 			Marshal.FreeHGlobal(intPtr2);
 			if (num != 0)
@@ -331,7 +331,7 @@ namespace PublicInterface
 			IntPtr intptr = PublicMethod.CopyArrayToIntPtr(pbData, index, dwDataLen);
 			for (; i < round; i++)
 			{
-				num = (uint)Ukey.WriteSystemInfo(this.ukeyHandle, (uint)(dwFileOffset + lenTemp), intptr + lenTemp, 128);
+				num = Ukey.WriteSystemInfo(this.ukeyHandle, (uint)(dwFileOffset + lenTemp), intptr + lenTemp, 128);
 				if (num != 0)
 				{
 					Marshal.FreeHGlobal(intptr);
@@ -340,7 +340,7 @@ namespace PublicInterface
 				}
 				lenTemp = lenTemp + 128;
 			}
-			num = (uint)Ukey.WriteSystemInfo(this.ukeyHandle, (uint)(dwFileOffset + lenTemp), intptr + lenTemp, (uint)(dwDataLen - lenTemp));
+			num = Ukey.WriteSystemInfo(this.ukeyHandle, (uint)(dwFileOffset + lenTemp), intptr + lenTemp, (uint)(dwDataLen - lenTemp));
 			if (num != 0)
 			{
 				Marshal.FreeHGlobal(intptr);
@@ -369,17 +369,17 @@ namespace PublicInterface
 				throw new UkeyBufferTooSmallException();
 			}
 			IntPtr intPtr = Marshal.AllocHGlobal(count);
-			uint num = (uint)count;
-			uint num2 = Ukey.ReadSystemInfo(this.ukeyHandle, (uint)offset, intPtr, ref num);
-			if (num2 != 0)
+			uint length = (uint)count;
+			uint errorCode = Ukey.ReadSystemInfo(this.ukeyHandle, (uint)offset, intPtr, ref length);
+			if (errorCode != 0)
 			{
 				Marshal.FreeHGlobal(intPtr);
-				Ukey.ThrowException(num2);
+				Ukey.ThrowException(errorCode);
 				throw new Exception("It's impossible.");
 			}
-			PublicMethod.CopyIntPtrToArray(intPtr, ref data, index, (int)num);
+			PublicMethod.CopyIntPtrToArray(intPtr, ref data, index, (int)length);
 			Marshal.FreeHGlobal(intPtr);
-			return (int)num;
+			return (int)length;
 		}
 
 		[DllImport("ukey.dll", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, EntryPoint = "Ukey_WriteUserInfo")]
@@ -402,7 +402,7 @@ namespace PublicInterface
 			IntPtr intptr = PublicMethod.CopyArrayToIntPtr(pbData);
 			for (; i < round; i++)
 			{
-				num = (uint)Ukey.WriteUserInfo(this.ukeyHandle, (uint)(dwFileOffset + lenTemp), intptr + lenTemp, 128);
+				num = Ukey.WriteUserInfo(this.ukeyHandle, (uint)(dwFileOffset + lenTemp), intptr + lenTemp, 128);
 				if (num != 0)
 				{
 					Marshal.FreeHGlobal(intptr);
@@ -411,7 +411,7 @@ namespace PublicInterface
 				}
 				lenTemp = lenTemp + 128;
 			}
-			num = (uint)Ukey.WriteUserInfo(this.ukeyHandle, (uint)(dwFileOffset + lenTemp), intptr + lenTemp, (uint)(dwDataLen - lenTemp));
+			num = Ukey.WriteUserInfo(this.ukeyHandle, (uint)(dwFileOffset + lenTemp), intptr + lenTemp, (uint)(dwDataLen - lenTemp));
 			if (num != 0)
 			{
 				Marshal.FreeHGlobal(intptr);
@@ -437,17 +437,17 @@ namespace PublicInterface
 				throw new UkeyBufferTooSmallException();
 			}
 			IntPtr intPtr = Marshal.AllocHGlobal(count);
-			uint num = (uint)count;
-			uint num2 = Ukey.ReadUserInfo(this.ukeyHandle, (uint)offset, intPtr, ref num);
-			if (num2 != 0)
+			uint length = (uint)count;
+			uint errorCode = Ukey.ReadUserInfo(this.ukeyHandle, (uint)offset, intPtr, ref length);
+			if (errorCode != 0)
 			{
 				Marshal.FreeHGlobal(intPtr);
-				Ukey.ThrowException(num2);
+				Ukey.ThrowException(errorCode);
 				throw new Exception("It's impossible.");
 			}
-			PublicMethod.CopyIntPtrToArray(intPtr, ref data, index, (int)num);
+			PublicMethod.CopyIntPtrToArray(intPtr, ref data, index, (int)length);
 			Marshal.FreeHGlobal(intPtr);
-			return (int)num;
+			return (int)length;
 		}
 
 		[DllImport("ukey.dll", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, EntryPoint = "Ukey_ReadUserInfo")]
@@ -461,8 +461,7 @@ namespace PublicInterface
 		//获取 UKEYERROR
 		protected static void ThrowException(uint errorCode)
 		{
-			uint num = errorCode;
-			switch (num)
+			switch (errorCode)
 			{
 				case 1u:
 					throw new UkeyNotFoundException("Ukey not found.");
