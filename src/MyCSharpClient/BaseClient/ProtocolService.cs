@@ -627,16 +627,15 @@ namespace PublicInterface
         /// </summary>
         protected void LoadConfigFile()
         {
-            string curPath = AppDomain.CurrentDomain.BaseDirectory;
-            string ConfigPath = curPath + "MyCSharpClient.ini";
+            string ConfigPath = ProcessPath + "MyCSharpClient.ini";
 
-            LogPath = curPath;
+            LogPath = ProcessPath;
 
             // load config file
             PrivateProfile.GetString("Log", "Path", LogPath, out LogPath, ConfigPath);
             LogPath += "log\\";
             Directory.CreateDirectory(LogPath);
-            logLevel = (LogLevel)PrivateProfile.GetInt("Debug", "LogLevel", 3, ConfigPath);
+            logLevel = (LogLevel)PrivateProfile.GetInt("Debug", "LogLevel", (int)LogLevel.LOG_INFORMATION, ConfigPath);
 
             // load config file again
             PrivateProfile.GetString("Log_OfClient", "Path", LogPath, out LogPath, ConfigPath);
