@@ -888,11 +888,11 @@ namespace PublicInterface
         {
             try
             {
-                cliLog.WriteLine(LogLevel.LOG_DEBUG, "Enter\r\n2");
+                cliLog.WriteLine(LogLevel.LOG_DEBUG, "ProcessData start.");
 
                 TransPack pack;
                 byte[] plainPackage = null;
-                cliLog.WriteLine(LogLevel.LOG_DEBUG, "3/Not Ready extract-call");
+                cliLog.WriteLine(LogLevel.LOG_DEBUG, "ProcessData extracting the package.");
                 PublicMethod.Extract(cipherPackage, out plainPackage, out pack);
 
                 // log info
@@ -900,8 +900,8 @@ namespace PublicInterface
                 {
                     try
                     {
-                        string log = string.Format("4/Process Data Has been Done.\r\n    " +
-                            "cipher.Length: {0}, cipher: {1} \r\n    " +
+                        string log = string.Format("ProcessData package extracted.\r\n    " +
+                            "plain.Length: {0}, plain: {1} \r\n    " +
                             "Command: 0x{2:X2} , \r\n    " +
                             "Argument: {3} (count={4}), \r\n    " +
                             "TimeStamp: {5}, \r\n    " +
@@ -943,7 +943,7 @@ namespace PublicInterface
             }
             finally
             {
-                cliLog.WriteLine(LogLevel.LOG_DEBUG, "5/Exit");
+                cliLog.WriteLine(LogLevel.LOG_DEBUG, "ProcessData exit.");
             }
         }
         #endregion
