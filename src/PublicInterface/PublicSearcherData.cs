@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using YC8OC9ybnMTkLRMSm4;
 namespace PublicInterface {
     public static class PublicSearcherData {
         public static readonly SortedList<Language, string> LanguageMap;
@@ -8,7 +7,7 @@ namespace PublicInterface {
         public static readonly SortedList<Searcher, string> SearcherNameMap;
         
         static PublicSearcherData() {
-            i.ydTQHNnzTs7yL();
+            PublicSearcherStrings.Load();
             (SearcherNameMap = new SortedList<Searcher, string>()).Add(Searcher.Google, Searcher.Google.ToString());
             SearcherNameMap.Add(Searcher.Yahoo, Searcher.Yahoo.ToString());
             SearcherNameMap.Add(Searcher.Bing, Searcher.Bing.ToString());

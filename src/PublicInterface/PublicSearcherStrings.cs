@@ -3,17 +3,17 @@ using System.IO;
 using System.Reflection;
 using System.Text;
 
-namespace YC8OC9ybnMTkLRMSm4
+namespace PublicInterface
 {
     /// <summary>
     /// loads the string table of PublicSearcherData
     /// </summary>
-    public static class i
+    internal static class PublicSearcherStrings
     {
         /// <summary>
         /// read the embedded table: one line for each offset, the offset, a tab, then the string
         /// </summary>
-        public static void ydTQHNnzTs7yL()
+        public static void Load()
         {
             Dictionary<int, string> table = new Dictionary<int, string>();
             Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("PublicInterface.PublicSearcherData.txt");
@@ -33,7 +33,7 @@ namespace YC8OC9ybnMTkLRMSm4
         }
     }
 
-    public static class a
+    internal static class a
     {
         /// <summary>
         /// the strings of PublicSearcherData, by offset
