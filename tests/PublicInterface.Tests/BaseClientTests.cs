@@ -130,6 +130,9 @@ namespace PublicInterface.Tests
 
             Assert.Equal(1, client.RegistEmail("alice@example.test"));
             Assert.Equal(6, Login(client, "alice", "wrong-password-0"));
+            // a memo longer than its length byte can count is refused, not sent with a wrapped length
+            Assert.Throws<OverflowException>(() => client.RegistInfo("bob", "0123456789ABCDEF", "0011223344556677", "bob@example.test",
+                "李四", "", "", "", "", "", "", "", "", new string('m', 128)));
             client.Disconnect();
 
             string log = File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + "log\\MyCSharpClient.txt");
