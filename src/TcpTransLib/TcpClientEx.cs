@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net.Sockets;
 using System.Threading;
 
@@ -77,9 +78,13 @@ namespace TcpTransLib
                     DataReceived?.Invoke(this, chunk);
                 }
             }
-            catch (Exception)
+            catch (IOException)
             {
-                // the connection was closed or reset
+                // the connection was reset, or closed during the read
+            }
+            catch (ObjectDisposedException)
+            {
+                // the connection was closed before the read
             }
             Disconnected?.Invoke(this);
         }
