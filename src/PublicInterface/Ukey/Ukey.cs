@@ -93,10 +93,11 @@ namespace PublicInterface
 
 		private static void UkeyDeviceChangedEvent(bool bInsert, int hKey)
 		{
-			if (Ukey.deviceChangedHandlers != null)
+			UkeyDeviceChangedHandler handlers = Ukey.deviceChangedHandlers;
+			if (handlers != null)
 			{
 				Ukey u = new Ukey(hKey);
-				Ukey.deviceChangedHandlers(bInsert, u);
+				handlers(bInsert, u);
 			}
 		}
 
