@@ -140,7 +140,7 @@ namespace PublicInterface
         {
             int high = b >> 4;
             int low = b & 15;
-            if ((high > 10) || (low > 10))
+            if ((high > 9) || (low > 9))
             {
                 throw new ArgumentOutOfRangeException();
             }

@@ -37,6 +37,8 @@ namespace PublicInterface.Tests
             Assert.Equal(59, PublicMethod.BcdToInt(0x59));
             Assert.Throws<ArgumentOutOfRangeException>(() => PublicMethod.IntToBcd(100));
             Assert.Throws<ArgumentOutOfRangeException>(() => PublicMethod.BcdToInt(0xB1));
+            Assert.Throws<ArgumentOutOfRangeException>(() => PublicMethod.BcdToInt(0xA1));
+            Assert.Throws<ArgumentOutOfRangeException>(() => PublicMethod.BcdToInt(0x1A));
         }
 
         [Fact]
