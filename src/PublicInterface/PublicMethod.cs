@@ -412,7 +412,7 @@ namespace PublicInterface
                     }
                     break;
             }
-            return MessageBox.Show(handle, text, caption, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            return MessageBox.Show(handle, text, caption, MessageBoxButtons.OK, icon);
         }
 
         public static byte[] Compress(TransPack pack)

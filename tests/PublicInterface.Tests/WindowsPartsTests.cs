@@ -1,6 +1,8 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using PublicInterface;
@@ -44,7 +46,12 @@ namespace PublicInterface.Tests
         }
 
         /// <summary>
-        /// show a message box, read its caption and click its button from a timer
+        /// the icon of the last box shown, which Mono's message box form keeps in its field icon_image
+        /// </summary>
+        private static object shownIcon;
+
+        /// <summary>
+        /// show a message box, read its caption and icon and click its button from a timer
         /// </summary>
         private static DialogResult ShowAndClose(Func<DialogResult> show, out string caption)
         {
@@ -59,6 +66,7 @@ namespace PublicInterface.Tests
                     {
                         timer.Stop();
                         seen = box.Text;
+                        shownIcon = box.GetType().GetField("icon_image", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
                         box.Controls.OfType<Button>().First().PerformClick();
                     }
                 };
@@ -82,8 +90,10 @@ namespace PublicInterface.Tests
             Assert.Equal("Question", caption);
             ShowAndClose(() => PublicMethod.ShowMessageBox(null, "text", MessageBoxIcon.Error), out caption);
             Assert.Equal("Error", caption);
+            Assert.Same(SystemIcons.Error, shownIcon);
             ShowAndClose(() => PublicMethod.ShowMessageBox(null, "text", MessageBoxIcon.Warning), out caption);
             Assert.Equal("Warning", caption);
+            Assert.Same(SystemIcons.Warning, shownIcon);
             ShowAndClose(() => PublicMethod.ShowMessageBox(null, "text", MessageBoxIcon.None), out caption);
             Assert.Equal("Info", caption);
         }
