@@ -360,17 +360,19 @@ namespace PublicInterface
             startInfo.FileName = "cmd.exe";
             startInfo.CreateNoWindow = true;
             startInfo.Arguments = "/c nslookup -q=mx " + domain;
-            Process process = Process.Start(startInfo);
-            StreamReader standardOutput = process.StandardOutput;
-            string line = "";
-            while ((line = standardOutput.ReadLine()) != null)
+            using (Process process = Process.Start(startInfo))
             {
-                if (line.IndexOf("mail exchanger") != -1)
+                StreamReader standardOutput = process.StandardOutput;
+                string line = "";
+                while ((line = standardOutput.ReadLine()) != null)
                 {
-                    return true;
+                    if (line.IndexOf("mail exchanger") != -1)
+                    {
+                        return true;
+                    }
                 }
+                return false;
             }
-            return false;
         }
 
         public static DialogResult ShowMessageBox(string text)
