@@ -73,6 +73,7 @@ namespace PublicInterface
                     if (connStrBuilder != null)
                     {
                         dbLog.WriteLine(LogLevel.LOG_ERROR, "重新连接数据服务器");
+                        conn.Dispose();
                         conn = new MySqlConnection(connStrBuilder.ToString());
                         conn.Open();
                         cmd.Connection = conn;
@@ -112,6 +113,7 @@ namespace PublicInterface
                     if (connStrBuilder != null)
                     {
                         dbLog.WriteLine(LogLevel.LOG_ERROR, "重新连接数据服务器");
+                        conn.Dispose();
                         conn = new MySqlConnection(connStrBuilder.ToString());
                         conn.Open();
                     }
