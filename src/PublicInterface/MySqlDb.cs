@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Threading;
 using MySql.Data.MySqlClient;
 using System.Data;
 using HX_Base;
@@ -63,7 +64,7 @@ namespace PublicInterface
             {
                 try
                 {
-                    cmdRunnings++;
+                    Interlocked.Increment(ref cmdRunnings);
                     rows = cmd.ExecuteNonQuery();
                     break;
                 }
@@ -85,7 +86,7 @@ namespace PublicInterface
                 }
                 finally
                 {
-                    cmdRunnings--;
+                    Interlocked.Decrement(ref cmdRunnings);
                 }
             }
 
@@ -101,7 +102,7 @@ namespace PublicInterface
             {
                 try
                 {
-                    cmdRunnings++;
+                    Interlocked.Increment(ref cmdRunnings);
                     MySqlDataAdapter adapter = new MySqlDataAdapter(text, conn);
                     dataTable.Clear();
                     adapter.Fill(dataTable);
@@ -124,7 +125,7 @@ namespace PublicInterface
                 }
                 finally
                 {
-                    cmdRunnings--;
+                    Interlocked.Decrement(ref cmdRunnings);
                 }
             }
 
