@@ -361,8 +361,8 @@ namespace PublicInterface
             startInfo.CreateNoWindow = true;
             startInfo.Arguments = "/c nslookup -q=mx " + domain;
             using (Process process = Process.Start(startInfo))
+            using (StreamReader standardOutput = process.StandardOutput)
             {
-                StreamReader standardOutput = process.StandardOutput;
                 string line = "";
                 while ((line = standardOutput.ReadLine()) != null)
                 {

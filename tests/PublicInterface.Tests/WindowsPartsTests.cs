@@ -43,6 +43,14 @@ namespace PublicInterface.Tests
             Assert.True(PublicMethod.VerifyMailValidityByMx("user@example.test"));
             Assert.False(PublicMethod.VerifyMailValidityByMx("user@nomx.test"));
             Assert.False(PublicMethod.VerifyMailValidityByMx("user@example.test;echo mail exchanger"));
+
+            // each lookup closes the pipes of its process
+            int open = Directory.GetFileSystemEntries("/proc/self/fd").Length;
+            for (int i = 0; i < 10; i++)
+            {
+                PublicMethod.VerifyMailValidityByMx("user@example.test");
+            }
+            Assert.InRange(Directory.GetFileSystemEntries("/proc/self/fd").Length, 0, open + 5);
         }
 
         /// <summary>
